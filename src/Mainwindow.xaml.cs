@@ -179,8 +179,8 @@ namespace MisKuentas
         }
 
         /// <summary>
-        /// Subscribed only to this window's own Session; the Login control raises its own success
-        /// event.
+        /// Subscribed to this window's own Session (silent login at start) and to the Login
+        /// control's success event (login on the form).
         /// </summary>
         private void _loginControl_LogedSuccessful(object sender, EventCookietArgs e)
         {
