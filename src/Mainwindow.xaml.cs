@@ -160,7 +160,7 @@ namespace MisKuentas
 
         /// <summary>
         /// A failed automatic login empties the stored credentials so the next start asks for them
-        /// again.
+        /// again, and shows the form in the phone frame.
         /// </summary>
         private void _session_LogedError(object sender, EventErrorArgs e)
         {
@@ -171,6 +171,8 @@ namespace MisKuentas
                     _login.Visibility = Visibility.Visible;
                 })
             );
+
+            SetWindowAsMobile();
         }
 
         private void _login_About(object sender, EventArgs e)

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -109,6 +110,41 @@ namespace MisKuentas.Tests
             EventCookieResult result = SignIn(new User { Username = Rfc, Password = "otra" });
 
             Assert.Equal("RFC o contraseña incorrectos", result.Error);
+            Assert.False(new Session.Session().ExistSession());
+        }
+
+        [Fact]
+        public void FailedRequestsReportAnErrorAndStoreNothing()
+        {
+            User user = new User { Username = Rfc, Password = Password };
+            server.Dispose();
+
+            Assert.NotNull(SignIn(user).Error);
+
+            // The login API accepts, the script login answers with an error status.
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(Urls.Servidormk);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes("{\"status\":\"ok\",\"response\":{\"sessionId\":\"1\"}}");
+
+                        if (context.Request.Url.AbsolutePath == AccountingServer.LoginPath)
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                        else
+                            context.Response.StatusCode = 500;
+
+                        context.Response.Close();
+                    }
+                });
+
+                Assert.NotNull(SignIn(user).Error);
+            }
+
             Assert.False(new Session.Session().ExistSession());
         }
 

@@ -44,12 +44,13 @@ namespace MisKuentas.CustomControls
         {
             // Runs the clear synchronously through the dispatcher at Background priority, so it
             // waits behind pending higher-priority UI work. Clearing does not raise KeyUp, so the
-            // hint's visibility is left as it was.
+            // hint is shown again here.
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
                 new Action(() =>
                 {
                     this.Password.Password = "";
                     this.User.Text = "";
+                    this._placeholder.Visibility = Visibility.Visible;
                 }));
         }
 

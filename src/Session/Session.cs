@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace MisKuentas.Session
@@ -43,7 +44,7 @@ namespace MisKuentas.Session
 
             http.PostAsync(Urls.ElnonoContabilidad, new FormUrlEncodedContent(data)).ContinueWith(action =>
             {
-                action.Result.Content.ReadAsStringAsync().ContinueWith(action2 =>
+                return action.Result.Content.ReadAsStringAsync().ContinueWith(action2 =>
                 {
                     ResponseModel response = JsonConvert.DeserializeObject<ResponseModel>(action2.Result);
 
@@ -58,16 +59,17 @@ namespace MisKuentas.Session
                             // the script login has completed.
                             CookieCollection cookies = handler.CookieContainer.GetCookies(new Uri(Urls.Servidormk));
 
-                            // Credentials are saved only after both requests finish; a failed
-                            // write is reported as a login error instead of success.
+                            // Credentials are saved only after both requests succeed; a failed
+                            // script login or write is reported as a login error instead of success.
                             try
                             {
+                                action3.Result.EnsureSuccessStatusCode();
                                 StoreSession(user);
                                 LogedSuccessful?.Invoke(this, new EventCookietArgs(cookies));
                             }
                             catch (Exception ex)
                             {
-                                LogedError?.Invoke(this, new EventErrorArgs(ex.Message));
+                                LogedError?.Invoke(this, new EventErrorArgs(ex.GetBaseException().Message));
                             }
                         });
                     }
@@ -76,7 +78,10 @@ namespace MisKuentas.Session
                         LogedError?.Invoke(this, new EventErrorArgs(response.Msg));
                     }
                 });
-            });
+            }).Unwrap().ContinueWith(failed =>
+                // A failed request, or a reply that isn't the expected JSON, ends up here.
+                LogedError?.Invoke(this, new EventErrorArgs(failed.Exception.GetBaseException().Message)),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
