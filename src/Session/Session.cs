@@ -42,18 +42,18 @@ namespace MisKuentas.Session
             handler.UseCookies = true;
             handler.UseDefaultCredentials = true;
 
-            http.PostAsync(Urls.ElnonoContabilidad, new FormUrlEncodedContent(data)).ContinueWith(action =>
+            http.PostAsync(Urls.ElnonoContabilidad, new FormUrlEncodedContent(data)).ContinueWith(loginTask =>
             {
-                return action.Result.Content.ReadAsStringAsync().ContinueWith(action2 =>
+                return loginTask.Result.Content.ReadAsStringAsync().ContinueWith(readTask =>
                 {
-                    ResponseModel response = JsonConvert.DeserializeObject<ResponseModel>(action2.Result);
+                    ResponseModel response = JsonConvert.DeserializeObject<ResponseModel>(readTask.Result);
 
                     // Compared after lowering case, so "OK" and "ok" both count as success; any
                     // other status reports msg.
                     if (response.Status.ToLower() == "ok")
                     {
                         data.Add("session_id", response.Response.SessionId);
-                        http.PostAsync(Urls.ServidormkScriptLogin, new FormUrlEncodedContent(data)).ContinueWith(action3 =>
+                        http.PostAsync(Urls.ServidormkScriptLogin, new FormUrlEncodedContent(data)).ContinueWith(scriptLoginTask =>
                         {
                             // Only cookies for the Servidormk address are handed on, read after
                             // the script login has completed.
@@ -63,7 +63,7 @@ namespace MisKuentas.Session
                             // script login or write is reported as a login error instead of success.
                             try
                             {
-                                action3.Result.EnsureSuccessStatusCode();
+                                scriptLoginTask.Result.EnsureSuccessStatusCode();
                                 StoreSession(user);
                                 LogedSuccessful?.Invoke(this, new EventCookietArgs(cookies));
                             }
