@@ -100,9 +100,7 @@ namespace MisKuentas
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Task<bool> task = ExistSessionAsync();
-
-            task.ContinueWith(existSession => {
+            ExistSessionAsync().ContinueWith(existSession => {
                 this.Dispatcher.Invoke(DispatcherPriority.Background,
                     new Action(() =>
                     {

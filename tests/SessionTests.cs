@@ -150,7 +150,7 @@ namespace MisKuentas.Tests
 
         private class EventCookieResult
         {
-            public System.Net.CookieCollection Cookies { get; set; }
+            public CookieCollection Cookies { get; set; }
             public string Error { get; set; }
         }
     }
